@@ -6,6 +6,11 @@ using System.Threading;
 
 namespace IXVEVO.Utility
 {
+    /// <summary>
+    /// A call without parameters that returns a value, run on the snap-in's thread.
+    /// </summary>
+    public delegate object FunctionInvoker();
+
     public static class MmcConsole
     {
         private static bool m_bInitialized = false;

@@ -35,6 +35,11 @@ namespace IXVEVO.Utility
     }
 
     /// <summary>
+    /// Handles a request to show help for a keyword.
+    /// </summary>
+    public delegate void HelpInvokedEventHandler(HelpInvokedEventArgs e);
+
+    /// <summary>
     /// Event arguements for a HelpInvokedEvent
     /// </summary>
     public class HelpInvokedEventArgs : EventArgs
