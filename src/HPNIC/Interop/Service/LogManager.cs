@@ -137,7 +137,7 @@ namespace IXVEVO.Utility
                     {
                         valueString = "<null>";
                     }
-                    else if (value is IEnumerable) // list all the contents
+                    else if (value is IEnumerable && !(value is string)) // list all the contents
                     {
                         StringBuilder sbList = new StringBuilder("{ ");
 

@@ -52,7 +52,9 @@ namespace IXVEVO.Utility {
           m_process.BeginOutputReadLine();
          m_process.BeginErrorReadLine();
 
-         m_process.WaitForExit(timeout);
+         if (m_process.WaitForExit(timeout)) {
+            m_process.WaitForExit(); // returns only when the output handlers have had all the output
+         }
          if (!m_process.HasExited) {
             LogManager.Log(LoggingLevel.Error,
                string.Format("Process '{0}' timed out in {1} milliseconds", m_process, timeout));
