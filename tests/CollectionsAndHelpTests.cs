@@ -18,7 +18,7 @@ namespace IXVEVO.Utility.Tests
             wide.Add(b);
             Assert.Equal(new[] { "a", "b" }, wide.Select(e => e.Message).ToArray());
             Assert.Equal(1, wide.IndexOf(b));
-            Assert.True(wide.Contains(b));
+            Assert.Contains(b, wide);
             HPException[] copy = new HPException[2];
             wide.CopyTo(copy, 0);
             Assert.Same(b, copy[1]);

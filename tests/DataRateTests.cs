@@ -27,7 +27,7 @@ namespace IXVEVO.Utility.Tests
             Assert.Equal(DataRate.FromKilobytesBytesPerSecond(2), a - b);
             Assert.Equal(new DataRate(3072L * 1024), a * b);
             Assert.Equal(new DataRate(3), a / b);
-            Assert.True(a > b && b < a && a >= a && b <= a && a != b);
+            Assert.True(a > b && b < a && a >= b && b <= a && a != b && !(a == b));
             Assert.Equal(2.0, DataRate.FromGigabytesBytesPerSecond(2).GetDataRate(DataRate.RateUnits.GigabytesPerSecond));
 
             DataRate rounded = new DataRate(1500);
