@@ -798,7 +798,7 @@ namespace BrivoRix
         {
             if (this.prevent)
                 e.Cancel = true;  //this cancels the close event.
-            else
+            else if (e.CloseReason != CloseReason.ApplicationExitCall)
                 Application.Exit();
          }
         #endregion
