@@ -133,6 +133,21 @@ namespace IXVEVO.Utility.Tests
         }
 
         [Fact]
+        public void AFirmwareKitKeepsTheRecordedVersionAndSendsTheUserToTheSystemManager()
+        {
+            Registry.SetValue(QuickRestoreKey, "QRVersion", "1.0");
+            WriteKit("1.1FW", "1.0", "", "");
+            using (ObtaDorUI form = new ObtaDorUI())
+            {
+                form.GetComponents();
+
+                Assert.Equal("E5000 Update Completed Successfully.", Text(form, "actionLabel"));
+                Assert.Contains("Please start the E5000 System Manager to complete the Firmware Upgrade Process!", Text(form, "richTextBox1"));
+            }
+            Assert.Equal("1.0", Registry.GetValue(QuickRestoreKey, "QRVersion", null));
+        }
+
+        [Fact]
         public void ARunningListedProcessIsReportedAndOneMarkedKillIsEnded()
         {
             File.Copy("/bin/sleep", "e5kwait");

@@ -13,7 +13,8 @@ namespace IXVEVO.Utility.Tests
     /// </summary>
     public class StorageToolTests
     {
-        private static readonly string Windir = Path.Combine(TestMachine.Root, "windir");
+        // set up before DirQuota and NfsShare first read %windir%
+        private readonly string m_Windir = Path.Combine(TestMachine.Root, "windir");
 
         private static DirQuota Listed(string path)
         {
@@ -31,7 +32,7 @@ namespace IXVEVO.Utility.Tests
             quota.Limit = (Capacity)"100 MB";
             quota.Type = QuotaType.Hard;
             quota.ApplyQuota();
-            Assert.Equal(0, TestMachine.Run(Path.Combine(Windir, "system32", "dirquota.exe"), "Quota", "Modify", "/Path:" + folder, "/Add-Threshold:85", "/Add-Threshold:100"));
+            Assert.Equal(0, TestMachine.Run(Path.Combine(m_Windir, "system32", "dirquota.exe"), "Quota", "Modify", "/Path:" + folder, "/Add-Threshold:85", "/Add-Threshold:100"));
 
             DirQuota listed = Listed(folder);
             Assert.Equal((Capacity)"100 MB", listed.Limit);
@@ -92,7 +93,7 @@ namespace IXVEVO.Utility.Tests
 
             NfsShare listed = NfsShare.GetInstances().Single(s => s.Name == "exports");
             Assert.Equal(folder, listed.Path);
-            ProcessOutput details = new ProcessOutput(Path.Combine(Windir, "system32", "nfsshare.exe"), "exports");
+            ProcessOutput details = new ProcessOutput(Path.Combine(m_Windir, "system32", "nfsshare.exe"), "exports");
             details.Run(10000);
             Assert.Contains("options = rw anon=yes anonuid=500 anongid=-2 root", details.StandardOut);
 
