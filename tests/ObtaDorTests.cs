@@ -3,8 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using BrivoRix;
 using System.Xml.Linq;
+using BrivoRix;
 using Microsoft.Win32;
 using Xunit;
 
