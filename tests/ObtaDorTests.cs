@@ -130,6 +130,21 @@ namespace IXVEVO.Utility.Tests
             }
             Assert.Equal("Running", StoredValue(ServicesKey + "E5000Monitor", "State"));
             Assert.Equal("1.0", Registry.GetValue(QuickRestoreKey, "QRVersion", null));
+
+            // and so after the component's old version was uninstalled
+            File.WriteAllText("Tools.msi", "ProductCode={8A3E6F10-5C2B-4D6E-9F1A-E5000A0000F2}\nProductName=E5000 Monitor Tools\n");
+            Assert.Equal(0, TestMachine.Run("msiexec.exe", "/i", "Tools.msi", "/quiet"));
+            WriteKit("1.1", "1.0", "", "<component><compname>E5000 Broken Monitor Tools</compname><actioninfo>false</actioninfo>"
+                + "<msiname>Broken.msi</msiname><msicopypath>Packages/</msicopypath><uninstallname>/x {8A3E6F10-5C2B-4D6E-9F1A-E5000A0000F2}</uninstallname>"
+                + "<disableservice>false</disableservice><stopservices>E5000Monitor</stopservices></component>");
+
+            using (ObtaDorUI form = new ObtaDorUI())
+            {
+                form.GetComponents();
+
+                Assert.Contains("Install Operation Failed!", Text(form, "richTextBox1"));
+            }
+            Assert.Equal("Running", StoredValue(ServicesKey + "E5000Monitor", "State"));
         }
 
         [Fact]

@@ -335,6 +335,7 @@ namespace BrivoRix
                             //Copy files and Install if uninstall successful
                             if (exitCode == 0 || exitCode == 1614 || exitCode == 1605)
                             {
+                                updateError = true; // until the install succeeds, the stopped services are started again on a failure
                                 if (actionInfo.Contains("true"))
                                 {
                                     //Sleep a few seconds if necessary as directed by Update Kit Configuration
