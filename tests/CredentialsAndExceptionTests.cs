@@ -37,6 +37,7 @@ namespace IXVEVO.Utility.Tests
             IList<Credentials> all = Credentials.FromXml(entry);
             Assert.Equal(2, all.Count);
             Assert.True(all[1].Equals(new Credentials("EXCHANGE", null, null)));
+            Assert.Contains(new Credentials("SQL", null, null), new HashSet<Credentials>(all));
 
             HPException missing = Assert.Throws<HPException>(() => Credentials.FromXml(entry, "Replication"));
             Assert.Contains("'Replication'", missing.Message);
@@ -46,6 +47,7 @@ namespace IXVEVO.Utility.Tests
         public void AnExceptionComesBackFromXmlWithItsInnerExceptionDataAndLocalizableMessage()
         {
             HPException inner = new HPArgumentException("bad path");
+            inner.Data["Path"] = "C:\\Shares";
             HPException outer = new CredentialsException(I18NString.Format(CredentialsException.badPasswordOrUserName + " ({0})", "admin"), inner);
             outer.Data["Host"] = "server1";
             outer.HelpLink = "help.htm";
@@ -60,6 +62,14 @@ namespace IXVEVO.Utility.Tests
             Assert.Equal(outer.HResult, copy.HResult);
             Assert.Equal("bad path", copy.InnerException.Message);
             Assert.False(((HPException)copy.InnerException).IsMessageLocalizable);
+            Assert.Equal("C:\\Shares", copy.InnerException.Data["Path"]);
+            Assert.False(copy.Data.Contains("Path"));
+
+            // the inner exception's localizable message stays its own
+            HPException plain = new HPException("Quota not set", new HPException((I18NString)"Disk full"));
+            copy = HPException.FromXml(plain.ToXml(doc, "Exception"));
+            Assert.Equal("Quota not set", copy.Message);
+            Assert.Equal("Disk full", copy.InnerException.Message);
         }
 
         [Fact]

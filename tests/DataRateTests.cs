@@ -36,13 +36,15 @@ namespace IXVEVO.Utility.Tests
         }
 
         [Fact]
-        public void TheTypeConverterReadsTextAndATextWithoutUnitsIsRefused()
+        public void TheTypeConverterReadsTextAndATextWithoutARateIsRefused()
         {
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(DataRate));
             Assert.True(converter.CanConvertFrom(typeof(string)));
             Assert.Equal(DataRate.FromMegabytesBytesPerSecond(5), converter.ConvertFrom("5 MB/s"));
+            Assert.Equal(new DataRate(512), converter.ConvertFrom(new DataRate(512).ToString()));
+            Assert.Equal(new DataRate(100), (DataRate)"100");
 
-            Assert.Throws<HPArgumentOutOfRangeException>(() => (DataRate)"100");
+            Assert.Throws<HPArgumentOutOfRangeException>(() => (DataRate)"fast");
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace IXVEVO.Utility.Tests
@@ -65,6 +66,22 @@ namespace IXVEVO.Utility.Tests
             Assert.IsType<InvalidOperationException>(m_Entries[1].Exception);
             Assert.Equal(LoggingLevel.Warning, m_Entries[1].LoggingLevel);
             Assert.Equal(LoggingLevel.Tracing, m_Entries[0].LoggingLevel);
+        }
+
+        [Fact]
+        public void AHandlerThatWaitsForAThreadAddingAHandlerLetsItAdd()
+        {
+            bool added = false;
+            LogManager.LogEvent += (sender, e) =>
+            {
+                Thread adder = new Thread(() => LogManager.LogEvent += Record);
+                adder.Start();
+                added = adder.Join(5000);
+            };
+
+            LogManager.Log("raised");
+
+            Assert.True(added);
         }
 
         [Fact]

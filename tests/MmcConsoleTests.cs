@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -51,20 +52,26 @@ namespace IXVEVO.Utility.Tests
         }
 
         /// <summary>
-        /// Presses a button of the first dialog that opens on the snap-in's thread, as its user would.
+        /// Presses a button of each of the next dialogs that open on the snap-in's thread, the last opened
+        /// first, as its user would.
         /// </summary>
-        private void PressWhenShown(string button, Action<Form> check)
+        private void PressWhenShown(string button, Action<Form> check, int dialogs = 1)
         {
             m_SnapIn.Invoke(new MethodInvoker(() =>
             {
+                List<Form> pressed = new List<Form>();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
                 timer.Interval = 100;
                 timer.Tick += (sender, e) =>
                 {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && !pressed.Contains(f));
                     if (dialog != null)
                     {
-                        timer.Stop();
+                        pressed.Add(dialog);
+                        if (pressed.Count == dialogs)
+                        {
+                            timer.Stop();
+                        }
                         check(dialog);
                         dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
                     }
@@ -94,6 +101,28 @@ namespace IXVEVO.Utility.Tests
 
             Assert.Equal(DialogResult.OK, MmcConsole.ShowDialog(form));
             Assert.Same(SnapInThread, shownOn);
+        }
+
+        [Fact]
+        public void TheSnapInsThreadShowsAMessageBoxWhileAWorkerWaitsForItsOwn()
+        {
+            DialogResult fromWorker = DialogResult.None;
+            DialogResult fromSnapIn = DialogResult.None;
+            PressWhenShown("OK", dialog => { }, 2);
+            Thread worker = new Thread(() => fromWorker = MmcConsole.ShowMessageBox("Quota applied.", MessageBoxIcon.Information));
+            Thread caller = new Thread(() => m_SnapIn.Invoke(new MethodInvoker(() =>
+            {
+                worker.Start();
+                Thread.Sleep(500); // the worker shows its message box through this thread
+                fromSnapIn = MmcConsole.ShowMessageBox("Share deleted.", MessageBoxIcon.Information);
+            })));
+            worker.IsBackground = caller.IsBackground = true;
+            caller.Start();
+
+            Assert.True(caller.Join(20000));
+            Assert.True(worker.Join(20000));
+            Assert.Equal(DialogResult.OK, fromSnapIn);
+            Assert.Equal(DialogResult.OK, fromWorker);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -105,6 +106,7 @@ namespace IXVEVO.Utility.Tests
             everyOtherWeek.StartingDate = everyOtherWeek.StartingDate.AddDays(-7);
             DateTime sunday = At(everyOtherWeek.StartingDate.AddDays(14), Noon);
             Assert.Equal(sunday, everyOtherWeek.NextOccurrence);
+            Assert.Equal(DateTime.MaxValue, Weekly().NextOccurrence);
 
             YearlySchedule yearly = new YearlySchedule();
             yearly.DayNumber = 100;
@@ -129,6 +131,26 @@ namespace IXVEVO.Utility.Tests
             DateTime now = DateTime.Now;
             DateTime quarter = DateTime.Today.AddMinutes(Math.Ceiling((now - DateTime.Today).TotalMinutes / 15) * 15);
             Assert.Equal(quarter, minutely.NextOccurrence);
+
+            // a window that started an hour ago at hh:mm:59 runs again at this minute's second 59
+            if (DateTime.Now.Second >= 58)
+            {
+                Thread.Sleep(2500);
+            }
+            now = DateTime.Now;
+            DateTime anHourAgo = now.AddHours(-1);
+            minutely = new MinutelySchedule();
+            minutely.StartingDate = now.Date.AddDays(-1);
+            minutely.Time = new DateTime(anHourAgo.Year, anHourAgo.Month, anHourAgo.Day, anHourAgo.Hour, anHourAgo.Minute, 59);
+            Assert.Equal(new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 59), minutely.NextOccurrence);
+
+            // a window opened yesterday and still open runs within the minute
+            minutely = new MinutelySchedule();
+            minutely.StartingDate = now.Date.AddDays(-2);
+            minutely.Time = now.AddHours(2);
+            minutely.Duration = TimeSpan.FromHours(23);
+            minutely.SkippedMinutes = 0;
+            Assert.InRange(minutely.NextOccurrence - now, TimeSpan.Zero, TimeSpan.FromMinutes(1));
         }
 
         [Fact]

@@ -52,20 +52,27 @@ namespace IXVEVO.Utility.Tests
         }
 
         [Fact]
-        public void AQuotaBlockThatIsRejectedIsSkippedAndTheNextIsRead()
+        public void AQuotaOnAnEmptyFolderIsListedAndModifiedAndARejectedBlockIsSkipped()
         {
-            // dirquota shows the usage of an empty folder in bytes, which the parser does not take
+            // dirquota shows the usage of an empty folder, and a limit under 1 KB, in bytes
+            string zero = TestMachine.NewFolder();
             string empty = TestMachine.NewFolder();
             string used = TestMachine.NewFolder();
             File.WriteAllBytes(Path.Combine(used, "data.bin"), new byte[5000]);
-            foreach (string folder in new[] { empty, used })
+            foreach (string folder in new[] { zero, empty, used })
             {
                 DirQuota quota = new DirQuota(folder);
-                quota.Limit = (Capacity)"10 MB";
+                quota.Limit = (folder == zero) ? new Capacity(0) : (Capacity)"10 MB";
                 quota.ApplyQuota();
             }
 
-            Assert.Null(Listed(empty));
+            Assert.Equal(new Capacity(0), Listed(empty).Used);
+            DirQuota again = new DirQuota(empty);
+            again.Limit = (Capacity)"20 MB";
+            again.ApplyQuota();
+            Assert.Equal((Capacity)"20 MB", Listed(empty).Limit);
+
+            Assert.Null(Listed(zero));
             Assert.Equal((Capacity)"10 MB", Listed(used).Limit);
         }
 
@@ -101,6 +108,23 @@ namespace IXVEVO.Utility.Tests
             Assert.DoesNotContain(NfsShare.GetInstances(), s => s.Name == "exports");
         }
 
+        private static int? ExitCodeWithin(ProcessOutput process, TimeSpan timeout)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed < timeout)
+            {
+                try
+                {
+                    return process.ExitCode;
+                }
+                catch (InvalidOperationException)
+                {
+                    Thread.Sleep(100); // still running
+                }
+            }
+            return null;
+        }
+
         [Fact]
         public void ProcessOutputCapturesOutputAndEndsAProcessPastItsTimeout()
         {
@@ -114,19 +138,18 @@ namespace IXVEVO.Utility.Tests
             ProcessOutput sleeper = new ProcessOutput("/bin/sleep", "30");
             sleeper.Run(500);
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
-            int? exitCode = null;
-            while (exitCode == null && watch.Elapsed < TimeSpan.FromSeconds(10))
+            Assert.NotEqual(0, ExitCodeWithin(sleeper, TimeSpan.FromSeconds(10))); // killed, and reaped a little later
+
+            // started without a wait, a process that writes more than a pipe holds ends, and its output is kept
+            ProcessOutput counter = new ProcessOutput("/usr/bin/seq", "1 40000");
+            counter.Run();
+            Assert.Equal(0, ExitCodeWithin(counter, TimeSpan.FromSeconds(10)));
+            watch.Restart();
+            while (!counter.StandardOut.Contains(Environment.NewLine + "40000" + Environment.NewLine) && watch.Elapsed < TimeSpan.FromSeconds(10))
             {
-                try
-                {
-                    exitCode = sleeper.ExitCode;
-                }
-                catch (InvalidOperationException)
-                {
-                    Thread.Sleep(100); // killed, and not yet reaped
-                }
+                Thread.Sleep(100);
             }
-            Assert.NotEqual(0, exitCode);
+            Assert.Equal(Enumerable.Range(1, 40000).Select(i => i.ToString()), counter.StandardOut.Trim().Split(new[] { Environment.NewLine }, StringSplitOptions.None));
 
             Assert.Throws<HPException>(() => new ProcessOutput("/no/such/program"));
         }

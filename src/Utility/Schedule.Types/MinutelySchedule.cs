@@ -40,6 +40,12 @@ namespace IXVEVO.Utility
 
             DateTime currentDayStart = new DateTime(start.Year, start.Month, start.Day, m_Time.Hour, m_Time.Minute, m_Time.Second);
 
+            // a window that started the day before may still be open
+            if (start < currentDayStart && start <= currentDayStart.AddDays(-1) + m_Duration && currentDayStart.AddDays(-1) >= m_StartingDate)
+            {
+                currentDayStart = currentDayStart.AddDays(-1);
+            }
+
             DateTime next;
 
             if (start < currentDayStart)
@@ -52,7 +58,7 @@ namespace IXVEVO.Utility
             }
             else
             {
-                TimeSpan elapsedTime = start.Subtract(currentDayStart);
+                TimeSpan elapsedTime = start.AddSeconds(m_Time.Second - start.Second).Subtract(currentDayStart); // whole minutes on the schedule's second
 
                 int periodsElapsed = (int)elapsedTime.TotalMinutes;
                 int periodSize = m_SkippedMinutes + 1;

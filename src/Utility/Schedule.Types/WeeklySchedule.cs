@@ -115,6 +115,10 @@ namespace IXVEVO.Utility
             {
                 DateTime now = DateTime.Now;
                 
+                if (IsEmpty)
+                {
+                    return DateTime.MaxValue; // no day selected: never
+                }
                 DateTime currentDay = FindNextValidDay(now);
                 DateTime nextOccurrenceOfDay;
                 do

@@ -26,6 +26,15 @@ namespace IXVEVO.Utility
             m_bInitialized = true;
         }
 
+        /// <summary>
+        /// Keeps the dialogs of worker threads one at a time. The snap-in's thread gets a lock of its own:
+        /// a worker that holds the shared one waits in Invoke for that thread, which must not wait for it.
+        /// </summary>
+        private static object DialogLock
+        {
+            get { return (m_snapIn == null || m_snapIn.InvokeRequired) ? m_lock : new object(); }
+        }
+
         public static void ShowHelpTopic(string helpTopic)
         {
             m_snapIn.ShowHelpTopic(helpTopic);
@@ -61,7 +70,7 @@ namespace IXVEVO.Utility
             // Use a local to force multiple immediate callers to assign identical delegates
             FunctionInvoker safeMmcShow = null;
 
-            lock (m_lock)
+            lock (DialogLock)
             {
                 try
                 {
@@ -162,7 +171,7 @@ namespace IXVEVO.Utility
         {
             FunctionInvoker safeMMCModalDialog = null;
 
-            lock (m_lock)
+            lock (DialogLock)
             {
                 if (m_bInitialized)
                 {

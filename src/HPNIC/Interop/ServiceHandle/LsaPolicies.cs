@@ -44,10 +44,10 @@ namespace IXVEVO.Utility
         private static extern uint LsaOpenPolicy( ref LSA_UNICODE_STRING SystemName,ref LSA_OBJECT_ATTRIBUTES ObjectAttributes, int DesiredAccess,out IntPtr PolicyHandle ); 
 
         [DllImport("advapi32.dll", SetLastError=true)] 
-        private static extern long LsaAddAccountRights(IntPtr PolicyHandle,IntPtr AccountSid,LSA_UNICODE_STRING[] UserRights,long CountOfRights); 
+        private static extern uint LsaAddAccountRights(IntPtr PolicyHandle,IntPtr AccountSid,LSA_UNICODE_STRING[] UserRights,uint CountOfRights); 
 
         [DllImport("advapi32.dll", SetLastError=true)] 
-        private static extern long LsaRemoveAccountRights(IntPtr PolicyHandle,IntPtr AccountSid,bool AllRights,LSA_UNICODE_STRING[] UserRights,long CountOfRights); 
+        private static extern uint LsaRemoveAccountRights(IntPtr PolicyHandle,IntPtr AccountSid,bool AllRights,LSA_UNICODE_STRING[] UserRights,uint CountOfRights); 
 
         [DllImport("advapi32", CharSet=CharSet.Unicode)] 
         public static extern void FreeSid(IntPtr pSid);
@@ -60,12 +60,12 @@ namespace IXVEVO.Utility
         static extern bool IsValidSid(IntPtr pSid); 
 
         [DllImport("advapi32.dll")] 
-        static extern long LsaClose(IntPtr ObjectHandle); 
+        static extern uint LsaClose(IntPtr ObjectHandle); 
         [DllImport("kernel32.dll")] 
         static extern int GetLastError(); 
 
         [DllImport("advapi32.dll")] 
-        static extern long LsaNtStatusToWinError(long status); 
+        static extern uint LsaNtStatusToWinError(uint status); 
          
         public static void SetRight(String accountName , String privilegeName , bool bRemoveAllRights) 
         {
@@ -132,7 +132,7 @@ namespace IXVEVO.Utility
                     userRights[0].Buffer = Marshal.StringToHGlobalUni(privilegeName); 
                     userRights[0].Length = (UInt16)(privilegeName.Length * UnicodeEncoding.CharSize); 
                     userRights[0].MaximumLength = (UInt16)((privilegeName.Length + 1) * UnicodeEncoding.CharSize); 
-                    long retVal;
+                    uint retVal;
 
                     if ( bRemoveAllRights == true )
                     {   
@@ -150,7 +150,7 @@ namespace IXVEVO.Utility
                     }
                     LsaClose(policyHandle);
                 } 
-                FreeSid(sid);
+                Marshal.FreeHGlobal(sid);
             }
             if (winErrorCode != 0)
             {

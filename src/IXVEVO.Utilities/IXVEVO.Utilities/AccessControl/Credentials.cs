@@ -170,7 +170,7 @@ namespace IXVEVO.Utility
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return m_CredentialsLookupKey.GetHashCode();
+			return m_CredentialsLookupKey.ToUpperInvariant().GetHashCode();
 		}
 	}
 }

@@ -235,6 +235,17 @@ namespace IXVEVO.Utility
 			}
 			if (index < 0)
 			{
+				index = value.IndexOf("Bytes", StringComparison.InvariantCultureIgnoreCase);
+				units = RateUnits.BytesPerSecond;
+			}
+			double number;
+			if (index < 0 && Double.TryParse(value, out number))
+			{
+				// a bare number is in bytes per second
+				index = value.Length;
+			}
+			if (index < 0)
+			{
 				throw new HPArgumentOutOfRangeException(string.Format("The given DataRate is invalid: '{0}'", value));
 			}
 			double val = Double.Parse(value.Substring(0, index).Trim());

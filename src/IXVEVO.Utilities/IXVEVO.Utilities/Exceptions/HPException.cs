@@ -159,7 +159,7 @@ namespace IXVEVO.Utility
 			exception.HResult= int.Parse(element.GetAttribute("HResult"));
 			exception.Source = element.GetAttribute("Source");
 
-			XmlNodeList dataEntryElementList = element.GetElementsByTagName("DataEntry");
+			XmlNodeList dataEntryElementList = element.SelectNodes("DataEntry");
 
 			foreach (XmlElement dataEntryElement in dataEntryElementList)
 			{
@@ -170,7 +170,7 @@ namespace IXVEVO.Utility
 				}
 			}
 
-			XmlNodeList localizableMessageElementList = element.GetElementsByTagName("LocalizableMessage");
+			XmlNodeList localizableMessageElementList = element.SelectNodes("LocalizableMessage");
 
 			foreach (XmlElement localizableMessageElement in localizableMessageElementList)
 			{

@@ -155,21 +155,21 @@ namespace IXVEVO.Utility
 		}
 
 		[DllImport("advapi32.dll", CharSet=CharSet.Unicode, SetLastError=true)]
-		private static extern long CreateProcessWithLogonW(
+		private static extern bool CreateProcessWithLogonW(
 			string lpUsername,
 			string lpDomain,
 			string lpPassword,
-			long dwLogonFlags,
-			long lpApplicationName,
+			int dwLogonFlags,
+			string lpApplicationName,
 			string lpCommandLine,
-			long dwCreationFlags,
-			long lpEnvironment,
+			int dwCreationFlags,
+			IntPtr lpEnvironment,
 			string lpCurrentDirectory, 
 			ref STARTUPINFO lpStartupInfo,
 			ref PROCESS_INFORMATION lpProcessInformation);
 
-		private const long LOGON_WITH_PROFILE = 0x00000001;
-		private const long CREATE_DEFAULT_ERROR_MODE = 0x04000000;
+		private const int LOGON_WITH_PROFILE = 0x00000001;
+		private const int CREATE_DEFAULT_ERROR_MODE = 0x04000000;
 		private const int PROCESS_QUERY_INFORMATION = 0x00000400;
 
 		[DllImport("kernel32.dll", SetLastError=true)]
@@ -387,7 +387,7 @@ namespace IXVEVO.Utility
 
 
 					string ownExecName = Path.GetFileName(process);					
-					string appCmd = string.Format("{0} {1}", ownExecName, commandLine);
+					string appCmd = string.Format("\"{0}\" {1}", ownExecName, commandLine);
 
 					success = CreateProcessAsUser(dToken, 
 						process, 
@@ -409,31 +409,31 @@ namespace IXVEVO.Utility
 				}
 				else
 				{
-					// Just sanity: The command line should look like this: [path]\[exename] [arg1] [arg2] ...
+					// Just sanity: The command line should look like this: "[path]\[exename]" [arg1] [arg2] ...
 
 					string cmdLine = null;
 					if(!String.IsNullOrEmpty(commandLine))
 					{
-						cmdLine = string.Format("{0} {1}", process, commandLine);
+						cmdLine = string.Format("\"{0}\" {1}", process, commandLine);
 					}
 					else
 					{
-						cmdLine = process;
+						cmdLine = "\"" + process + "\"";
 					}
 
-					long success = CreateProcessWithLogonW(username, 
+					bool success = CreateProcessWithLogonW(username, 
 						domain, 
 						password, 
 						LOGON_WITH_PROFILE, 
-						0, 
+						null, 
 						cmdLine, 
 						CREATE_DEFAULT_ERROR_MODE, 
-						0, 
+						IntPtr.Zero, 
 						Path.GetDirectoryName(process),
 						ref si, 
 						ref pi); 
 
-					if( success == 0 )
+					if( !success )
 					{
 						int error = Marshal.GetLastWin32Error();
 						if(error == 1326)

@@ -314,7 +314,7 @@ namespace IXVEVO.Utility
 				else if(status == ServiceControllerStatus.StartPending)
 				{
 					// wait until we're in a running state
-					m_Service.WaitForStatus(ServiceControllerStatus.Running);
+					m_Service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(15));
 					return;
 				}
 				else

@@ -66,12 +66,19 @@ namespace IXVEVO.Utility {
       }
 
       public void Run() {
+         m_process.OutputDataReceived += OutputHandler;
+         m_process.ErrorDataReceived += ErrorHandler;
+         m_stdOut = new StringBuilder("");
+         m_stdErr = new StringBuilder("");
+
          try {
             m_process.Start();
          }
          catch (Exception e) {
             throw new HPException(I18NString.Format(ProcessExecutionErrorFormat, m_process), e);
          }
+         m_process.BeginOutputReadLine(); // the output is read as it comes, so the process never waits on a full pipe
+         m_process.BeginErrorReadLine();
       }
 
       // ------------------------- public properties --------------------------

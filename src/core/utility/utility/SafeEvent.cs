@@ -12,6 +12,7 @@ namespace IXVEVO.Utility {
       string m_Name;
       ArrayList m_DelegateList;
       bool m_RaiseAsynchronous;
+      object m_RaiseLock = new object(); // keeps raises one at a time without holding up Add and Remove
 
       // ------------------------- constructor(s) --------------------------
       public SafeEvent(string name) {
@@ -71,8 +72,11 @@ namespace IXVEVO.Utility {
 
       // ------------------------- private method(s) --------------------------
       private void DoRaise(object param) {
-         lock (this) {
-            ArrayList delegateList = (ArrayList)m_DelegateList.Clone();
+         lock (m_RaiseLock) {
+            ArrayList delegateList;
+            lock (this) {
+               delegateList = (ArrayList)m_DelegateList.Clone();
+            }
             foreach (Delegate del in delegateList) {
                try {
                   del.DynamicInvoke((object[])param);
@@ -81,7 +85,7 @@ namespace IXVEVO.Utility {
                   if (e is TargetInvocationException) {
                      e = e.InnerException;
                   }
-                  m_DelegateList.Remove(del);
+                  Remove(del);
                   LogManager.Log(LoggingLevel.Warning, string.Format("{0}: Event handler {1}.{2}() threw an exception. Handler was removed.", m_Name, del.Method.DeclaringType.Name, del.Method.Name), e);
                   Console.WriteLine("{0}: Event handler {1}.{2}() threw exception '{3}'. Handler was removed.", m_Name, del.Method.DeclaringType.Name, del.Method.Name, e.Message);
                }

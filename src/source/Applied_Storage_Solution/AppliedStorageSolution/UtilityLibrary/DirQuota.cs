@@ -288,14 +288,14 @@ namespace IXVEVO.Utility
                         string used = ReadLineValue(line);
                         valid = true;
                         quota.m_used = ReadCapacity(used, out index);
-                        if (index < 0 || used.Length < (index + 2) || quota.Used < Capacity.FromKilobytes(1))
+                        if (index < 0 || used.Length < (index + 2))
                         {
                             valid = false;
                         }
 
                         if (!valid)
                         {
-                            LogManager.Log(LoggingLevel.Tracing, new HPException(string.Format("Invalid line in dirquota.exe.  Expected used space in the format '###.## {{KB,MB,GB}} ({{##%}})', got '{0}'.", used)));
+                            LogManager.Log(LoggingLevel.Tracing, new HPException(string.Format("Invalid line in dirquota.exe.  Expected used space in the format '###.## {{bytes, KB, MB, GB}} ({{##%}})', got '{0}'.", used)));
                             continue;
                         }
 
@@ -408,6 +408,15 @@ namespace IXVEVO.Utility
 
             if (index < 0)
             {
+                // under 1 KB the value is in bytes ("512 B" or "512 bytes"), a unit that Capacity does not read
+                string[] words = lineValue.Split(' ');
+                long bytes;
+                if (words.Length > 1 && long.TryParse(words[0], out bytes))
+                {
+                    nextCharacterIndex = words[0].Length + 1 + words[1].Length;
+                    return new Capacity(bytes);
+                }
+
                 nextCharacterIndex = -1;
                 return new Capacity(0);
             }
