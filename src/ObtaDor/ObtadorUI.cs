@@ -23,7 +23,7 @@ namespace BrivoRix
         private bool instructOK = false;
         private bool mustStopProcess = false;
         private bool serviceStopped = false;
-        private bool prevent = true;
+        private bool preventClose = true;
         private int exitCode = 0;
         private string currentVersion;
         private string updateVersion;
@@ -52,8 +52,7 @@ namespace BrivoRix
         }
         public void InitControls()
         {
-            bool retVal = CheckVersion();
-            if (retVal)
+            if (CheckVersion())
             {
                 version.Text = "Update Version: " + updateVersion;
                 actionLabel.Text = "Welcome to the Update Process for the E5000.\nExit any E5000 Management or Configuration Programs before Starting.\nPlease do not reboot the server during the update process.\nDo not close any windows that pop up during the update process.\nPlease remember to apply this upgrade to both Servers.";
@@ -67,7 +66,7 @@ namespace BrivoRix
                 button1.Visible = false;
                 actionLabel.Text = "E5000 Update will not be attempted.";
                 this.instructOK = false;
-                this.prevent = false;
+                this.preventClose = false;
             }
         }
         #endregion
@@ -75,7 +74,7 @@ namespace BrivoRix
 
         public string GetUninstallString(string prodName)
         {
-            LogManager.Log("GetUninstallString: " + prodName.ToString());
+            LogManager.Log("GetUninstallString: " + prodName);
             try
             {
                 RegistryKey regLocalMachine = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
@@ -88,9 +87,8 @@ namespace BrivoRix
                         string getDisplayName = Convert.ToString(regKey.GetValue("DisplayName"));
                         if (getDisplayName.Contains(prodName))
                         {
-                            string uninstallstring = Convert.ToString(keyName);
-                            string args = "/x " + uninstallstring.ToString();
-                            LogManager.Log("Uninstall string is: " + args.ToString());
+                            string args = "/x " + keyName;
+                            LogManager.Log("Uninstall string is: " + args);
                             return args;
                         }
                     }
@@ -109,31 +107,31 @@ namespace BrivoRix
 
             if (args != null)
             {
-                string procStr = args.ToString() + " /quiet /norestart";
-                LogManager.Log("Uninstalling: " + procStr.ToString());
+                string procStr = args + " /quiet /norestart";
+                LogManager.Log("Uninstalling: " + procStr);
 
                 try
                 {
                     Process proc = new Process();
                     proc.StartInfo.FileName = "msiexec.exe";
-                    proc.StartInfo.Arguments = procStr.ToString();
+                    proc.StartInfo.Arguments = procStr;
 
                     proc.Start();
                     proc.WaitForExit();
                     if (proc.ExitCode != 0)
                     {
-                        LogManager.Log("Uninstall failed for: " + procStr.ToString() + " with Exit Code: " + proc.ExitCode);
+                        LogManager.Log("Uninstall failed for: " + procStr + " with Exit Code: " + proc.ExitCode);
                         return proc.ExitCode;
                     }
                     else
                     {
-                        LogManager.Log("Uninstall completed for: " + procStr.ToString() + " with Exit Code: " + proc.ExitCode);
+                        LogManager.Log("Uninstall completed for: " + procStr + " with Exit Code: " + proc.ExitCode);
                         return proc.ExitCode;
                     }
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Log("UninstallProduct exception for " + procStr.ToString() + ex.Message);
+                    LogManager.Log("UninstallProduct exception for " + procStr + ex.Message);
                     return -1;
                 }
             }
@@ -148,16 +146,16 @@ namespace BrivoRix
         {
             if (args != null)
             {
-                string procStr = " /i " + args.ToString() + " /quiet";
+                string procStr = " /i " + args + " /quiet";
                 try
                 {
                     Process proc = new Process();
                     proc.StartInfo.FileName = "msiexec.exe";
-                    proc.StartInfo.Arguments = procStr.ToString();
+                    proc.StartInfo.Arguments = procStr;
 
                     proc.Start();
                     proc.WaitForExit();
-                    LogManager.Log("Finished installing: " + procStr.ToString() + " with Exit Code: " + proc.ExitCode);
+                    LogManager.Log("Finished installing: " + procStr + " with Exit Code: " + proc.ExitCode);
                     return proc.ExitCode;
                 }
                 catch (Exception ex)
@@ -179,13 +177,13 @@ namespace BrivoRix
             {
                 Process proc = new Process();
                 proc.StartInfo.FileName = "xcopy.exe";
-                proc.StartInfo.Arguments = procStr.ToString();
+                proc.StartInfo.Arguments = procStr;
                 proc.StartInfo.UseShellExecute = false;
                 proc.StartInfo.CreateNoWindow = true;
 
                 proc.Start();
                 proc.WaitForExit();
-                LogManager.Log("Finished copying: " + procStr.ToString() + " with Exit Code: " + proc.ExitCode);
+                LogManager.Log("Finished copying: " + procStr + " with Exit Code: " + proc.ExitCode);
                 return proc.ExitCode;
             }
             catch (Exception ex)
@@ -226,7 +224,7 @@ namespace BrivoRix
                 }
                 Process proc1 = new Process();
                 proc1.StartInfo.FileName = "net.exe";
-                proc1.StartInfo.Arguments = procStr.ToString();
+                proc1.StartInfo.Arguments = procStr;
                 proc1.StartInfo.UseShellExecute = false;
                 proc1.StartInfo.CreateNoWindow = true;
                 proc1.Start();
@@ -319,7 +317,7 @@ namespace BrivoRix
                             if (args == string.Empty || args == null)
                             {
                                 args = xElem.Element("uninstallname").Value;
-                                LogManager.Log("uninstallname being used: " + args.ToString());
+                                LogManager.Log("uninstallname being used: " + args);
                             }
                             if (args.Length > 0)
                             {
@@ -535,7 +533,7 @@ namespace BrivoRix
                             Application.DoEvents();
                             actionLabel.Text = "E5000 Update Completed Successfully.";
                             componentLabel.Text = "Press the OK button to exit";
-                            this.prevent = false;
+                            this.preventClose = false;
                         }
                     }
                 }
@@ -544,7 +542,7 @@ namespace BrivoRix
                     LogManager.Log("GetComponents XML error: File SWUpdate.xml does not exist.");
                     richTextBox1.Text = "E5000 Update Process Failed!";
                     componentLabel.Text = "Press the OK button to exit";
-                    this.prevent = false;
+                    this.preventClose = false;
                 }
                 return;
             }
@@ -562,7 +560,7 @@ namespace BrivoRix
             {
                 // Check to see if the kit merits the update
                 string xFilePath = "SWUpdate.xml";
-                string previs = string.Empty;
+                string previousVersion = string.Empty;
                 if (File.Exists(xFilePath))
                 {
                     XDocument xDoc = XDocument.Load(xFilePath);
@@ -571,20 +569,19 @@ namespace BrivoRix
 
                     foreach (XElement xElem in xmlVersion.Descendants("version"))
                     {
-                          previs = xElem.Element("kitver").Value;
-                          updateVersion = previs;
-                          previs = xElem.Element("prever").Value;
-                          if (previs == null) previs = "";
+                          updateVersion = xElem.Element("kitver").Value;
+                          previousVersion = xElem.Element("prever").Value;
+                          if (previousVersion == null) previousVersion = "";
                     }
                     //Get current version of the E5000 software
                     currentVersion = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Wow6432Node\\MellaDor\\StorageWorks\\QuickRestore", "QRVersion", string.Empty);
 
-                    if (previs.Length > 0)
+                    if (previousVersion.Length > 0)
                     {
-                        if (!(currentVersion.Equals(previs)))
+                        if (!(currentVersion.Equals(previousVersion)))
                         {
-                            LogManager.Log("CheckVersion XML error: Cannot Be Updated!  Current E5000 Version is " + currentVersion + ".  Required Current Version for this update is " + previs);
-                            richTextBox1.Text += "Updated cannot be completed!  Current E5000 Version is " + currentVersion + "\nVersion must be " + previs + " for this update to proceed.";
+                            LogManager.Log("CheckVersion XML error: Cannot Be Updated!  Current E5000 Version is " + currentVersion + ".  Required Current Version for this update is " + previousVersion);
+                            richTextBox1.Text += "Updated cannot be completed!  Current E5000 Version is " + currentVersion + "\nVersion must be " + previousVersion + " for this update to proceed.";
                             componentLabel.Text = "Press the OK button to exit";
                             return false;
                         }
@@ -687,11 +684,11 @@ namespace BrivoRix
                 //Update E5000 Software Version
                 Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Wow6432Node\\MellaDor\\StorageWorks\\QuickRestore", "QRVersion", updateVersion);
                 //Update GUI and Close
-                richTextBox1.Text += "\n\tHP E5000 Software Updated to Version " + updateVersion.ToString();
+                richTextBox1.Text += "\n\tHP E5000 Software Updated to Version " + updateVersion;
                 Application.DoEvents();
                 actionLabel.Text = "E5000 Update Completed Successfully.";
                 componentLabel.Text = "Press the OK button to exit";
-                this.prevent = false;
+                this.preventClose = false;
             }
             catch (Exception ex)
             {
@@ -721,7 +718,7 @@ namespace BrivoRix
             {
                 // user cancelled to close outstanding process -- exit
                 actionLabel.Text = "Exiting...";
-                this.prevent = false;
+                this.preventClose = false;
                  Application.Exit();
                  return;
              }
@@ -762,7 +759,7 @@ namespace BrivoRix
                     break;
 
             }
-            this.prevent = false;
+            this.preventClose = false;
         }
         #endregion
 
@@ -779,7 +776,7 @@ namespace BrivoRix
             }
             else
             {
-                this.prevent = false;
+                this.preventClose = false;
                 Application.Exit();
             }
         }
@@ -791,13 +788,13 @@ namespace BrivoRix
             DialogResult result = MessageBox.Show(message, title, buttons, MessageBoxIcon.Warning);
             if (result == DialogResult.Yes)
             {
-                this.prevent = false;
+                this.preventClose = false;
                 Application.Exit();
             }
         }
          private void ObtaDorUI_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (this.prevent)
+            if (this.preventClose)
                 e.Cancel = true;  //this cancels the close event.
             else if (e.CloseReason != CloseReason.ApplicationExitCall)
                 Application.Exit();
@@ -818,9 +815,9 @@ namespace BrivoRix
                     //read in the contents of the file
                     xfile.Load(xFilePath);
                    
-                      XmlNodeList febinodes = xfile.SelectNodes("/SWUpdate/Processes/Process");
+                      XmlNodeList processNodes = xfile.SelectNodes("/SWUpdate/Processes/Process");
                     //process each <process>...</process> in <processes>...</processes>
-                    foreach (XmlNode node in febinodes)
+                    foreach (XmlNode node in processNodes)
                     {
                         string name = null;
                         string cond = null;
@@ -874,7 +871,7 @@ namespace BrivoRix
                 LogManager.Log("GetProcessesToWaitFor XML error: " + ex.Message);
                 richTextBox1.Text = "E5000 Update Process Failed!";
                 componentLabel.Text = "Press the OK button to exit";
-                this.prevent = false;
+                this.preventClose = false;
                 return null;
             }
         }
