@@ -29,6 +29,12 @@ namespace IXVEVO.Utility.Tests
 
             HPArgumentException refused = Assert.Throws<HPArgumentException>(() => wide.Add(new HPException("not an argument exception")));
             Assert.Contains("Unable to cast", refused.Message);
+
+            // a null item is kept and found as null
+            wide.Add(null);
+            Assert.Null(wide[2]);
+            Assert.Equal(2, wide.IndexOf(null));
+            Assert.Equal(3, wide.ToArray().Length);
         }
 
         [Fact]

@@ -38,6 +38,8 @@ namespace IXVEVO.Utility.Tests
             Assert.Equal(2, all.Count);
             Assert.True(all[1].Equals(new Credentials("EXCHANGE", null, null)));
             Assert.Contains(new Credentials("SQL", null, null), new HashSet<Credentials>(all));
+            Assert.False(sql.Equals(null));
+            Assert.False(sql.Equals("Sql"));
 
             HPException missing = Assert.Throws<HPException>(() => Credentials.FromXml(entry, "Replication"));
             Assert.Contains("'Replication'", missing.Message);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using Xunit;
 
@@ -40,6 +41,11 @@ namespace IXVEVO.Utility.Tests
             Assert.False(a == null);
             Assert.True((HostInfo)null == null);
             Assert.Equal("server1", a.ToString());
+
+            // hosts without an id are told apart by their names, and one may have no name yet
+            Assert.False(new HostInfo("server2", Guid.Empty, false).Equals(new HostInfo("server3", Guid.Empty, false)));
+            Assert.True(new HostInfo("server2", Guid.Empty, false) == new HostInfo("server2", Guid.Empty, true));
+            Assert.Single(new HashSet<HostInfo> { new HostInfo(null, Guid.Empty, false), new HostInfo(null, Guid.Empty, true) });
         }
     }
 }

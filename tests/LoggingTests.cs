@@ -121,6 +121,12 @@ namespace IXVEVO.Utility.Tests
 
             Assert.DoesNotContain("detail", File.ReadAllText(Path.Combine(folder, "first.log")));
             Assert.Contains("[DetailedTracing] detail", File.ReadAllText(Path.Combine(folder, "second.log")));
+
+            // clearing the handlers closes the trace file: it may then be opened for writing
+            LogManager.ClearLogEventHandlers();
+            using (new FileStream(Path.Combine(folder, "second.log"), FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+            {
+            }
         }
 
         [Fact]

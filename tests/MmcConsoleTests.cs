@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.ManagementConsole;
@@ -101,6 +102,23 @@ namespace IXVEVO.Utility.Tests
 
             Assert.Equal(DialogResult.OK, MmcConsole.ShowDialog(form));
             Assert.Same(SnapInThread, shownOn);
+        }
+
+        [Fact]
+        public void BeforeInitializeAPlainMessageBoxIsShownAndAnswered()
+        {
+            // as before Initialize: no snap-in
+            foreach (string field in new[] { "m_bInitialized", "m_snapIn" })
+            {
+                FieldInfo info = typeof(MmcConsole).GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
+                info.SetValue(null, info.FieldType == typeof(bool) ? (object)false : null);
+            }
+            string caption = null;
+            PressWhenShown("No", dialog => caption = dialog.Text);
+
+            FunctionInvoker show = () => MmcConsole.ShowMessageBox("Delete the share?", "Shares", MessageBoxIcon.Question, MessageBoxButtons.YesNo);
+            Assert.Equal(DialogResult.No, m_SnapIn.Invoke(show));
+            Assert.Equal("Shares", caption);
         }
 
         [Fact]

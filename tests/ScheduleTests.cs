@@ -113,6 +113,10 @@ namespace IXVEVO.Utility.Tests
             yearly.Time = Noon;
             DateTime thisYear = At(new DateTime(DateTime.Today.Year, 1, 1).AddDays(99), Noon);
             Assert.Equal(thisYear >= DateTime.Now ? thisYear : At(new DateTime(DateTime.Today.Year + 1, 1, 1).AddDays(99), Noon), yearly.NextOccurrence);
+
+            // a schedule starting on day 200 of next year runs first on day 100 of the year after
+            yearly.StartingDate = new DateTime(DateTime.Today.Year + 1, 1, 1).AddDays(199);
+            Assert.Equal(At(new DateTime(DateTime.Today.Year + 2, 1, 1).AddDays(99), Noon), yearly.NextOccurrence);
         }
 
         [Fact]
@@ -151,6 +155,14 @@ namespace IXVEVO.Utility.Tests
             minutely.Duration = TimeSpan.FromHours(23);
             minutely.SkippedMinutes = 0;
             Assert.InRange(minutely.NextOccurrence - now, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+
+            // an hourly window of two days, opened yesterday later in the day than now, runs within the hour
+            hourly = new HourlySchedule();
+            hourly.StartingDate = now.Date.AddDays(-2);
+            hourly.Time = now.AddMinutes(90);
+            hourly.Duration = TimeSpan.FromDays(2);
+            hourly.SkippedHours = 0;
+            Assert.InRange(hourly.NextOccurrence - now, TimeSpan.Zero, TimeSpan.FromHours(1));
         }
 
         [Fact]
@@ -174,6 +186,12 @@ namespace IXVEVO.Utility.Tests
             byWeekday.Time = Noon;
             Func<DateTime, int> thirdWeekday = m => DaysOf(m).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).ElementAt(2).Day;
             Assert.Equal(FirstMonthly(thirdWeekday, Noon), byWeekday.NextOccurrence);
+
+            // a schedule starting on the 20th of next month runs first on the 5th of the month after
+            DateTime nextMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
+            byNumber.DayNumber = 5;
+            byNumber.StartingDate = nextMonth.AddDays(19);
+            Assert.Equal(At(nextMonth.AddMonths(1).AddDays(4), Noon), byNumber.NextOccurrence);
         }
 
         [Fact]
@@ -205,6 +223,16 @@ namespace IXVEVO.Utility.Tests
             Assert.False(Weekly(DayOfWeek.Monday).Equals(Weekly(DayOfWeek.Tuesday)));
             Assert.False(new DailySchedule(DateTime.Today, Noon, 0).Equals(new DailySchedule(DateTime.Today, Noon.AddHours(1), 0)));
             Assert.False(OneOfEach()[6].Equals(new AggregateSchedule()));
+
+            // a time set on another day, or later within the same second, triggers at the same times
+            DateTime sameTime = Noon.AddDays(40).AddMilliseconds(300);
+            Assert.True(new DailySchedule(DateTime.Today, Noon, 0).Equals(new DailySchedule(DateTime.Today, sameTime, 0)));
+            YearlySchedule yearly = new YearlySchedule(), otherYearly = new YearlySchedule();
+            MonthlySchedule monthly = new MonthlySchedule(), otherMonthly = new MonthlySchedule();
+            yearly.Time = monthly.Time = Noon;
+            otherYearly.Time = otherMonthly.Time = sameTime;
+            Assert.True(yearly.Equals(otherYearly));
+            Assert.True(monthly.Equals(otherMonthly));
         }
     }
 }

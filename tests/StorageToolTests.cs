@@ -49,6 +49,17 @@ namespace IXVEVO.Utility.Tests
             Assert.Equal((Capacity)"1.5 MB", listed.Limit);
             Assert.Equal(QuotaType.Soft, listed.Type);
             Assert.Equal(new short[] { 85 }, listed.WarningThresholds);
+
+            // a path that ends in a backslash, as a drive root does
+            string root = TestMachine.NewFolder() + "\\";
+            Directory.CreateDirectory(root);
+            DirQuota rootQuota = new DirQuota(root);
+            rootQuota.Limit = (Capacity)"1 GB";
+            rootQuota.ApplyQuota();
+            Assert.Equal((Capacity)"1 GB", Listed(root).Limit);
+
+            // a capacity shown in bytes reads back
+            Assert.Equal(new Capacity(512), (Capacity)new Capacity(512).ToI18NString(Capacity.StorageUnits.Bytes, 0, true).ToString());
         }
 
         [Fact]
@@ -152,6 +163,11 @@ namespace IXVEVO.Utility.Tests
             Assert.Equal(Enumerable.Range(1, 40000).Select(i => i.ToString()), counter.StandardOut.Trim().Split(new[] { Environment.NewLine }, StringSplitOptions.None));
 
             Assert.Throws<HPException>(() => new ProcessOutput("/no/such/program"));
+            // a file that is there but cannot be run is named in the error
+            string notAProgram = Path.Combine(TestMachine.NewFolder(), "notes.txt");
+            File.WriteAllText(notAProgram, "not a program");
+            HPException notRun = Assert.Throws<HPException>(() => new ProcessOutput(notAProgram).Run(1000));
+            Assert.Contains("'" + notAProgram + "'", notRun.Message);
         }
     }
 }

@@ -66,6 +66,11 @@ namespace IXVEVO.Utility
 					}
 				}
 			}
+			int bytesIndex = value.IndexOf("Bytes", StringComparison.InvariantCultureIgnoreCase);
+			if (bytesIndex >= 0)
+			{
+				return new Capacity(long.Parse(value.Substring(0, bytesIndex).Trim()));
+			}
 			throw new HPArgumentOutOfRangeException(string.Format("The given Capacity is invalid: '{0}'", value));
 		}
 

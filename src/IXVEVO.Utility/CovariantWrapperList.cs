@@ -31,7 +31,7 @@ namespace IXVEVO.Utility
 		{
 			TTo castItem = item as TTo;
 
-			if (castItem == null)
+			if (castItem == null && item != null)
 			{
 				throw new HPArgumentException(string.Format("Unable to cast object from '{0}' to '{1}'", typeof(TFrom).FullName, typeof(TTo).FullName));
 			}
@@ -44,7 +44,7 @@ namespace IXVEVO.Utility
 		{
 			TFrom castItem = item as TFrom;
 
-			if (castItem == null)
+			if (castItem == null && item != null)
 			{
 				throw new HPArgumentException(string.Format("Unable to cast object from '{0}' to '{1}'", typeof(TTo).FullName, typeof(TFrom).FullName));
 			}

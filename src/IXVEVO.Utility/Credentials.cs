@@ -160,7 +160,7 @@ namespace IXVEVO.Utility
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			return CredentialsLookupKey.ToUpperInvariant().Equals(
+			return obj is Credentials && CredentialsLookupKey.ToUpperInvariant().Equals(
 				((Credentials) obj).CredentialsLookupKey.ToUpperInvariant());
 		}
 

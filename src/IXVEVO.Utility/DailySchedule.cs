@@ -77,7 +77,7 @@ namespace IXVEVO.Utility
                 DailySchedule that = (DailySchedule)other;
                 retVal = (this.m_SkippedDays == that.m_SkippedDays
                     && this.m_StartingDate == that.m_StartingDate
-                    && this.m_Time == that.m_Time);
+                    && SameTimeOfDay(this.m_Time, that.m_Time));
             }
             else if (other is AggregateSchedule)
             {

@@ -140,7 +140,8 @@ namespace IXVEVO.Utility
             else
                 builder.Append("Add ");
 
-            builder.Append(string.Format("/Path:\"{0}\" ", this.Path));
+            // a last backslash, as in a drive root, is doubled so that it does not escape the closing quote
+            builder.Append(string.Format("/Path:\"{0}{1}\" ", this.Path, (this.Path != null && this.Path.EndsWith("\\")) ? "\\" : string.Empty));
             builder.Append(string.Format("/Limit:{0}KB ", this.Limit.ToI18NString(Capacity.StorageUnits.Kilobytes, 0, false).ToString().Trim()));
             builder.Append(string.Format("/Type:{0} ", (this.Type == QuotaType.Hard ? "Hard" : "Soft")));
             builder.Append("/Status:Enabled ");
@@ -408,7 +409,7 @@ namespace IXVEVO.Utility
 
             if (index < 0)
             {
-                // under 1 KB the value is in bytes ("512 B" or "512 bytes"), a unit that Capacity does not read
+                // under 1 KB the value is in bytes ("512 B" or "512 bytes"), which the units above do not find
                 string[] words = lineValue.Split(' ');
                 long bytes;
                 if (words.Length > 1 && long.TryParse(words[0], out bytes))
@@ -445,7 +446,7 @@ namespace IXVEVO.Utility
 
             int openParen = line.IndexOf('(');
             int closeParen = line.IndexOf(')');
-            if (openParen <= 0 || closeParen <= 0 || openParen >= (closeParen - 3))
+            if (openParen <= 0 || closeParen <= 0 || openParen >= (closeParen - 2))
             {
                 return -1;
             }

@@ -92,9 +92,10 @@ namespace IXVEVO.Utility
             if (!Directory.Exists(driveLetter + ":\\"))
                 throw new HPException("No drive info");
 
-            System.Management.ManagementObject driveInfo = new System.Management.ManagementObject("Win32_LogicalDisk.DeviceID=\"" + driveLetter + ":\"");
-
-            return (long)((ulong)driveInfo.Properties["FreeSpace"].Value);
+            using (System.Management.ManagementObject driveInfo = new System.Management.ManagementObject("Win32_LogicalDisk.DeviceID=\"" + driveLetter + ":\""))
+            {
+                return (long)((ulong)driveInfo.Properties["FreeSpace"].Value);
+            }
         }
 
         public static string ComputeDirectory(string DirToCompute)

@@ -73,7 +73,7 @@ namespace IXVEVO.Utility
 				if ((object)refObj == null)
 					return false;
 				Guid id = refObj.Id;
-				return id.Equals(this.Id);
+				return id.Equals(this.Id) && (id != Guid.Empty || string.Equals(refObj.Name, this.Name));
 			}
 			return false;
 		}
@@ -84,7 +84,7 @@ namespace IXVEVO.Utility
 			if (m_Id != Guid.Empty)
 				code = m_Id.GetHashCode();
 			else
-				code = m_Name.GetHashCode();
+				code = (m_Name != null ? m_Name.GetHashCode() : 0);
 
 			return code;
 		}

@@ -39,6 +39,12 @@ namespace IXVEVO.Utility
             }
 
 	        DateTime currentDayStart = new DateTime(start.Year, start.Month, start.Day, m_Time.Hour, m_Time.Minute, m_Time.Second);
+
+            // a window that started the day before may still be open
+            if (start < currentDayStart && start <= currentDayStart.AddDays(-1) + m_Duration && currentDayStart.AddDays(-1) >= m_StartingDate)
+            {
+                currentDayStart = currentDayStart.AddDays(-1);
+            }
 	        DateTime currentDayEnd = currentDayStart + m_Duration;
 
 	        DateTime next;
@@ -60,10 +66,10 @@ namespace IXVEVO.Utility
                 do
                 {                    
                     next = next.AddHours(m_SkippedHours + 1);
-                    // checks if we have reached the schedule ending time or if we have passed midnight
-                    // of the current day.
+                    // checks if we have reached the schedule ending time or, in a window of a day or less,
+                    // if we have passed midnight of the current day.
                     if (next > currentDayEnd ||
-               next.Day != currentDayStart.Day)
+               (m_Duration <= TimeSpan.FromDays(1) && next.Day != currentDayStart.Day))
                     {
                         next = currentDayStart.AddDays(1);
                         break;
@@ -120,7 +126,7 @@ namespace IXVEVO.Utility
                 retVal = (this.m_Duration == that.m_Duration
                     && this.m_SkippedHours == that.m_SkippedHours
                     && this.m_StartingDate == that.m_StartingDate
-                    && this.m_Time == that.m_Time);
+                    && SameTimeOfDay(this.m_Time, that.m_Time));
             }
             else if (other is AggregateSchedule)
             {

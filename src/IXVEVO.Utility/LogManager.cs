@@ -183,6 +183,14 @@ namespace IXVEVO.Utility
 
         public static void ClearLogEventHandlers()
         {
+            foreach (Delegate currentDelegate in m_LogEvent.Delegates)
+            {
+                // shut down our own handlers, as UseDefaultLoggingHandler does
+                if (currentDelegate.Method.DeclaringType.Namespace == "IXVEVO.Utility" && currentDelegate.Target is IDisposable)
+                {
+                    ((IDisposable)currentDelegate.Target).Dispose();
+                }
+            }
             m_LogEvent.Clear();
         }
         #endregion LogEvent
@@ -237,7 +245,7 @@ namespace IXVEVO.Utility
                         ((IDisposable)currentDelegate.Target).Dispose();
                     }
 
-                    m_LogEvent.Delegates.Remove(currentDelegate);
+                    m_LogEvent.Remove(currentDelegate);
                 }
             }
 

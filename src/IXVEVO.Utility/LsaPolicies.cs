@@ -87,8 +87,9 @@ namespace IXVEVO.Utility
 
             if (!bretVal) 
             {
-                winErrorCode = GetLastError(); 
+                winErrorCode = Marshal.GetLastWin32Error(); 
                 errorMessage = String.Format("LookupAccountName failed: {0}", winErrorCode);
+                Marshal.FreeHGlobal(sid);
             }
             else
             { 
@@ -149,6 +150,7 @@ namespace IXVEVO.Utility
                         errorMessage = String.Format("LsaAddAccountRights failed: {0}", winErrorCode);
                     }
                     LsaClose(policyHandle);
+                    Marshal.FreeHGlobal(userRights[0].Buffer);
                 } 
                 Marshal.FreeHGlobal(sid);
             }

@@ -139,7 +139,7 @@ namespace IXVEVO.Utility
                 retVal = (this.m_Duration == that.m_Duration
                     && this.m_SkippedMinutes == that.m_SkippedMinutes
                     && this.m_StartingDate == that.m_StartingDate
-                    && this.m_Time == that.m_Time);
+                    && SameTimeOfDay(this.m_Time, that.m_Time));
             }
             else if (other is AggregateSchedule)
             {

@@ -118,12 +118,16 @@ namespace IXVEVO.Utility
                                     Thread.Sleep(1000);
                                     //keep trying
                                 }
+                                else
+                                {
+                                    break;
+                                }
                             }
                         }
                     }
 
                     // Fall back if we don't have a MMC console, or the snapin doesn't exist
-                    if (m_snapIn.InvokeRequired)
+                    if (m_snapIn != null && m_snapIn.InvokeRequired)
                     {
                         if (safeMmcShow == null)
                         {

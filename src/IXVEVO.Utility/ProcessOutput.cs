@@ -47,7 +47,7 @@ namespace IXVEVO.Utility {
              m_process.Start();
           }
          catch (Exception e) {
-            throw new HPException(I18NString.Format(ProcessExecutionErrorFormat, m_process), e);
+            throw new HPException(I18NString.Format(ProcessExecutionErrorFormat, m_process.StartInfo.FileName), e);
           }
           m_process.BeginOutputReadLine();
          m_process.BeginErrorReadLine();
@@ -75,7 +75,7 @@ namespace IXVEVO.Utility {
             m_process.Start();
          }
          catch (Exception e) {
-            throw new HPException(I18NString.Format(ProcessExecutionErrorFormat, m_process), e);
+            throw new HPException(I18NString.Format(ProcessExecutionErrorFormat, m_process.StartInfo.FileName), e);
          }
          m_process.BeginOutputReadLine(); // the output is read as it comes, so the process never waits on a full pipe
          m_process.BeginErrorReadLine();
@@ -83,10 +83,10 @@ namespace IXVEVO.Utility {
 
       // ------------------------- public properties --------------------------
       public string StandardOut {
-         get { return (m_stdOut != null ? m_stdOut.ToString() : string.Empty); }
+         get { lock (this) { return (m_stdOut != null ? m_stdOut.ToString() : string.Empty); } }
       }
       public string StandardError {
-         get { return (m_stdErr != null ? m_stdErr.ToString() : string.Empty);}
+         get { lock (this) { return (m_stdErr != null ? m_stdErr.ToString() : string.Empty); } }
       }
 
       public int ExitCode {
@@ -99,13 +99,17 @@ namespace IXVEVO.Utility {
       }
       // ------------------------- private method(s) --------------------------
       private void OutputHandler(Object sendingProcess, DataReceivedEventArgs outLine) {
-         m_stdOut.Append(outLine.Data);
-         m_stdOut.Append(Environment.NewLine);
+         lock (this) { // the output comes on other threads while the caller may read it
+            m_stdOut.Append(outLine.Data);
+            m_stdOut.Append(Environment.NewLine);
+         }
       }
 
       private void ErrorHandler(Object sendingProcess, DataReceivedEventArgs errLine) {
-         m_stdErr.Append(errLine.Data);
-         m_stdErr.Append(Environment.NewLine);
+         lock (this) {
+            m_stdErr.Append(errLine.Data);
+            m_stdErr.Append(Environment.NewLine);
+         }
       }
    }
 }

@@ -96,10 +96,10 @@ namespace IXVEVO.Utility {
       // ------------------------- public properties --------------------------
 
       /// <summary>
-      /// Gets the list of subscribers.
+      /// Gets a copy of the list of subscribers.
       /// </summary>
       public IList Delegates {
-         get { return m_DelegateList; }
+         get { lock (this) { return (IList)m_DelegateList.Clone(); } }
       }
       public bool RaiseAsynchronous {
          get { return m_RaiseAsynchronous; }

@@ -91,6 +91,14 @@ namespace IXVEVO.Utility {
       /// <param name="other">The other schedule.</param>
       /// <returns>true if both schedules will trigger at the same time.</returns>
       public abstract bool Equals(Schedule other);
+
+      /// <summary>
+      /// Compares the times of day, to the second, at which two schedules trigger; the date of a time is not used.
+      /// </summary>
+      protected static bool SameTimeOfDay(DateTime time, DateTime otherTime)
+      {
+         return time.Hour == otherTime.Hour && time.Minute == otherTime.Minute && time.Second == otherTime.Second;
+      }
    } // endclass Schedule
    #endregion
 
@@ -302,7 +310,7 @@ namespace IXVEVO.Utility {
                newResult = new DateTime(start.Year, 1, 1, m_Time.Hour, m_Time.Minute, m_Time.Second);
                result = newResult.AddDays(newDay - 1);
                start = start.AddYears(m_SkippedYears + 1);
-            } while (result < now);
+            } while (result < now || result < m_StartingDate);
             return result;
          }
       }
@@ -319,7 +327,7 @@ namespace IXVEVO.Utility {
             YearlySchedule oYearly = (YearlySchedule)other;
             areEqual = m_SkippedYears == oYearly.m_SkippedYears
                        && m_StartingDate == oYearly.m_StartingDate
-                       && m_Time == oYearly.m_Time
+                       && SameTimeOfDay(m_Time, oYearly.m_Time)
                        && m_DayNumber == oYearly.m_DayNumber;
          } else if (other is AggregateSchedule) {
             AggregateSchedule oAggregate = (AggregateSchedule)other;
@@ -471,7 +479,7 @@ namespace IXVEVO.Utility {
             newDay = Math.Min(m_DayNumber, DateTime.DaysInMonth(start.Year, start.Month));
             result = new DateTime(start.Year, start.Month, newDay, m_Time.Hour, m_Time.Minute, m_Time.Second);
             start = start.AddMonths(m_SkippedMonths + 1);
-         } while (result < now);
+         } while (result < now || result < m_StartingDate);
          return result;
       }
 
@@ -487,7 +495,7 @@ namespace IXVEVO.Utility {
                day = day - 7;
             result = new DateTime(start.Year, start.Month, day, m_Time.Hour, m_Time.Minute, m_Time.Second);
             start = start.AddMonths(m_SkippedMonths + 1);
-         } while (result < now);
+         } while (result < now || result < m_StartingDate);
          return result;
       }
 
@@ -523,7 +531,7 @@ namespace IXVEVO.Utility {
             }
             result = new DateTime(start.Year, start.Month, day, m_Time.Hour, m_Time.Minute, m_Time.Second);
             start = start.AddMonths(m_SkippedMonths + 1);
-         } while (result < now);
+         } while (result < now || result < m_StartingDate);
          return result;
       }
 
@@ -642,7 +650,7 @@ namespace IXVEVO.Utility {
             areEqual = m_SkippedMonths == oMonthly.m_SkippedMonths
                        && m_Type == oMonthly.m_Type
                        && m_StartingDate == oMonthly.m_StartingDate
-                       && m_Time == oMonthly.m_Time;
+                       && SameTimeOfDay(m_Time, oMonthly.m_Time);
             if (areEqual && m_Type == MonthlyScheduleType.ByDayNumber)
             {
                areEqual &= m_DayNumber == oMonthly.m_DayNumber;

@@ -19,14 +19,20 @@ namespace IXVEVO.Utility
 				LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "Computer.Manufacturer", mo.Properties["Manufacturer"].Value.ToString()));
 
 				LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "Computer.Model", mo.Properties["Model"].Value.ToString()));
+				mo.Dispose();
 			}
+			mNameOCCS.Dispose();
+			mClassCS.Dispose();
 
 			ManagementClass mClassBios = new ManagementClass("Win32_BIOS");
 			ManagementObjectCollection moc = mClassBios.GetInstances();
 			foreach(ManagementObject mo in moc)
 			{
-				LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "BIOS.SerialNumber", mo.Properties["SerialNumber"].Value.ToString()));
+				LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "BIOS.SerialNumber", mo.Properties["SerialNumber"].Value));
+				mo.Dispose();
 			}
+			moc.Dispose();
+			mClassBios.Dispose();
 
 			ManagementClass mClassCPU = new ManagementClass("Win32_Processor");
 			ManagementObjectCollection mNameOCCPU = mClassCPU.GetInstances();
@@ -49,7 +55,10 @@ namespace IXVEVO.Utility
 					LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "uP.ProcessorId", mo.Properties["ProcessorId"].Value.ToString()));
 				}
 				catch {} // not important
+				mo.Dispose();
 			}
+			mNameOCCPU.Dispose();
+			mClassCPU.Dispose();
 
 			LogManager.Log( LoggingLevel.Informational, string.Format( "{0,-22}: {1}", "OS.Version", Environment.OSVersion.ToString()));
 		}

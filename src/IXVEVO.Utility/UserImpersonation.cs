@@ -142,6 +142,7 @@ namespace IXVEVO.Utility
 			public Int32 dwX; 
 			public Int32 dwY; 
 			public Int32 dwXSize; 
+			public Int32 dwYSize; 
 			public Int32 dwXCountChars; 
 			public Int32 dwYCountChars; 
 			public Int32 dwFillAttribute; 
@@ -288,11 +289,13 @@ namespace IXVEVO.Utility
 				{
 					int ret = Marshal.GetLastWin32Error();
 					CloseHandle(newToken);
+					newToken = IntPtr.Zero;
 					throw new CredentialsException(I18NString.Format(BasicErrorFormat, "DuplicateToken", ret));
 				}
 
 				WindowsIdentity newId = new WindowsIdentity(tokenHandle);
 				m_Context = newId.Impersonate();
+				newId.Dispose();
 
 				LogManager.Log(LoggingLevel.Tracing, string.Format("Successfully impersonated: '{0}'", username));
 			}

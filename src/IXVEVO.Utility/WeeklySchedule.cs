@@ -166,7 +166,7 @@ namespace IXVEVO.Utility
                     && this.OnTuesday == that.OnTuesday && this.OnWednesday == that.OnWednesday
                     && this.OnThursday == that.OnThursday && this.OnFriday == that.OnFriday
                     && this.OnSaturday == that.OnSaturday && this.m_SkippedWeeks == that.m_SkippedWeeks
-                    && this.m_StartingDate == that.m_StartingDate && this.m_Time == that.m_Time);
+                    && this.m_StartingDate == that.m_StartingDate && SameTimeOfDay(this.m_Time, that.m_Time));
             }
             else if (other is AggregateSchedule)
             {

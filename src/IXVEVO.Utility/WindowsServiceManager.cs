@@ -245,6 +245,7 @@ namespace IXVEVO.Utility
 			p.StartInfo.CreateNoWindow = true;
 			p.Start();
 			p.WaitForExit(15000);
+			p.Dispose();
 		}
 
 		#region Private Methods
@@ -345,6 +346,7 @@ namespace IXVEVO.Utility
 				{
 					throw new HPException("Failed to Kill Process in 15 seconds");
 				}
+				process.Dispose();
 			}
 		}
 		#endregion Private Methods

@@ -31,10 +31,14 @@ namespace IXVEVO.Utility.Wmi
 		{
 			List<MappedLogicalDisk> disks = new List<MappedLogicalDisk>();
 
-			ManagementClass mClass = new ManagementClass("Win32_MappedLogicalDisk");
-			foreach (ManagementObject mo in mClass.GetInstances())
+			using (ManagementClass mClass = new ManagementClass("Win32_MappedLogicalDisk"))
+			using (ManagementObjectCollection instances = mClass.GetInstances())
 			{
-				disks.Add(new MappedLogicalDisk(mo));
+				foreach (ManagementObject mo in instances)
+				{
+					disks.Add(new MappedLogicalDisk(mo));
+					mo.Dispose();
+				}
 			}
 
 			return disks;
