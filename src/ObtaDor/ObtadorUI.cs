@@ -77,11 +77,11 @@ namespace BrivoRix
             LogManager.Log("GetUninstallString: " + prodName);
             try
             {
-                RegistryKey regLocalMachine = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
+                using (RegistryKey regLocalMachine = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall"))
                 foreach (string keyName in regLocalMachine.GetSubKeyNames())
                 {
                     Console.WriteLine(keyName);
-                    RegistryKey regKey = regLocalMachine.OpenSubKey(keyName);
+                    using (RegistryKey regKey = regLocalMachine.OpenSubKey(keyName))
                     if (regKey != null)
                     {
                         string getDisplayName = Convert.ToString(regKey.GetValue("DisplayName"));
@@ -112,21 +112,23 @@ namespace BrivoRix
 
                 try
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = "msiexec.exe";
-                    proc.StartInfo.Arguments = procStr;
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo.FileName = "msiexec.exe";
+                        proc.StartInfo.Arguments = procStr;
 
-                    proc.Start();
-                    proc.WaitForExit();
-                    if (proc.ExitCode != 0)
-                    {
-                        LogManager.Log("Uninstall failed for: " + procStr + " with Exit Code: " + proc.ExitCode);
-                        return proc.ExitCode;
-                    }
-                    else
-                    {
-                        LogManager.Log("Uninstall completed for: " + procStr + " with Exit Code: " + proc.ExitCode);
-                        return proc.ExitCode;
+                        proc.Start();
+                        proc.WaitForExit();
+                        if (proc.ExitCode != 0)
+                        {
+                            LogManager.Log("Uninstall failed for: " + procStr + " with Exit Code: " + proc.ExitCode);
+                            return proc.ExitCode;
+                        }
+                        else
+                        {
+                            LogManager.Log("Uninstall completed for: " + procStr + " with Exit Code: " + proc.ExitCode);
+                            return proc.ExitCode;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -149,14 +151,16 @@ namespace BrivoRix
                 string procStr = " /i " + args + " /quiet";
                 try
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = "msiexec.exe";
-                    proc.StartInfo.Arguments = procStr;
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo.FileName = "msiexec.exe";
+                        proc.StartInfo.Arguments = procStr;
 
-                    proc.Start();
-                    proc.WaitForExit();
-                    LogManager.Log("Finished installing: " + procStr + " with Exit Code: " + proc.ExitCode);
-                    return proc.ExitCode;
+                        proc.Start();
+                        proc.WaitForExit();
+                        LogManager.Log("Finished installing: " + procStr + " with Exit Code: " + proc.ExitCode);
+                        return proc.ExitCode;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -175,16 +179,18 @@ namespace BrivoRix
             string procStr = " /q /y " + msiName + " " + msiCopyPath;
             try
             {
-                Process proc = new Process();
-                proc.StartInfo.FileName = "xcopy.exe";
-                proc.StartInfo.Arguments = procStr;
-                proc.StartInfo.UseShellExecute = false;
-                proc.StartInfo.CreateNoWindow = true;
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo.FileName = "xcopy.exe";
+                    proc.StartInfo.Arguments = procStr;
+                    proc.StartInfo.UseShellExecute = false;
+                    proc.StartInfo.CreateNoWindow = true;
 
-                proc.Start();
-                proc.WaitForExit();
-                LogManager.Log("Finished copying: " + procStr + " with Exit Code: " + proc.ExitCode);
-                return proc.ExitCode;
+                    proc.Start();
+                    proc.WaitForExit();
+                    LogManager.Log("Finished copying: " + procStr + " with Exit Code: " + proc.ExitCode);
+                    return proc.ExitCode;
+                }
             }
             catch (Exception ex)
             {
@@ -200,57 +206,65 @@ namespace BrivoRix
             {
                 if (disable.ToLower().Equals("true") && serviceCommand.Equals("stop"))
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = "sc.exe";
-                    proc.StartInfo.Arguments = " config" + " " + "\"" + serviceName + "\"" + " start= disabled";
-                    proc.StartInfo.UseShellExecute = false;
-                    proc.StartInfo.CreateNoWindow = true;
-                    proc.Start();
-                    proc.WaitForExit();
-                    LogManager.Log("Service disabled: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
-                    retcode = proc.ExitCode;
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo.FileName = "sc.exe";
+                        proc.StartInfo.Arguments = " config" + " " + "\"" + serviceName + "\"" + " start= disabled";
+                        proc.StartInfo.UseShellExecute = false;
+                        proc.StartInfo.CreateNoWindow = true;
+                        proc.Start();
+                        proc.WaitForExit();
+                        LogManager.Log("Service disabled: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
+                        retcode = proc.ExitCode;
+                    }
                 }
                 else if (disable.ToLower().Equals("true") && serviceCommand.Equals("auto"))
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = "sc.exe";
-                    proc.StartInfo.Arguments = " config" + " " + "\"" + serviceName + "\"" + " start= auto";
-                    proc.StartInfo.UseShellExecute = false;
-                    proc.StartInfo.CreateNoWindow = true;
-                    proc.Start();
-                    proc.WaitForExit();
-                    LogManager.Log("Service enabled - auto: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
-                    return proc.ExitCode;
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo.FileName = "sc.exe";
+                        proc.StartInfo.Arguments = " config" + " " + "\"" + serviceName + "\"" + " start= auto";
+                        proc.StartInfo.UseShellExecute = false;
+                        proc.StartInfo.CreateNoWindow = true;
+                        proc.Start();
+                        proc.WaitForExit();
+                        LogManager.Log("Service enabled - auto: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
+                        return proc.ExitCode;
+                    }
                 }
-                Process proc1 = new Process();
-                proc1.StartInfo.FileName = "net.exe";
-                proc1.StartInfo.Arguments = procStr;
-                proc1.StartInfo.UseShellExecute = false;
-                proc1.StartInfo.CreateNoWindow = true;
-                proc1.Start();
-                proc1.WaitForExit();
-                LogManager.Log("Service command: " + serviceCommand + " " + serviceName + " executed with Exit Code: " + proc1.ExitCode);
-                if (proc1.ExitCode == 2 && retcode == 0 && disable.ToLower().Equals("true") && serviceCommand.Equals("stop"))
+                using (Process proc1 = new Process())
                 {
-                    return 0;
+                    proc1.StartInfo.FileName = "net.exe";
+                    proc1.StartInfo.Arguments = procStr;
+                    proc1.StartInfo.UseShellExecute = false;
+                    proc1.StartInfo.CreateNoWindow = true;
+                    proc1.Start();
+                    proc1.WaitForExit();
+                    LogManager.Log("Service command: " + serviceCommand + " " + serviceName + " executed with Exit Code: " + proc1.ExitCode);
+                    if (proc1.ExitCode == 2 && retcode == 0 && disable.ToLower().Equals("true") && serviceCommand.Equals("stop"))
+                    {
+                        return 0;
+                    }
+                    else if (retcode != 0)
+                    {
+                        return retcode;
+                    }
+                    if (disable.ToLower().Equals("delete") && serviceCommand.Equals("stop"))
+                    {
+                        using (Process proc = new Process())
+                        {
+                            proc.StartInfo.FileName = "sc.exe";
+                            proc.StartInfo.Arguments = " delete" + " " + "\"" + serviceName + "\"";
+                            proc.StartInfo.UseShellExecute = false;
+                            proc.StartInfo.CreateNoWindow = true;
+                            proc.Start();
+                            proc.WaitForExit();
+                            LogManager.Log("Service delete: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
+                            return proc.ExitCode;
+                        }
+                    }
+                    return proc1.ExitCode;
                 }
-                else if (retcode != 0)
-                {
-                    return retcode;
-                }
-                if (disable.ToLower().Equals("delete") && serviceCommand.Equals("stop"))
-                {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = "sc.exe";
-                    proc.StartInfo.Arguments = " delete" + " " + "\"" + serviceName + "\"";
-                    proc.StartInfo.UseShellExecute = false;
-                    proc.StartInfo.CreateNoWindow = true;
-                    proc.Start();
-                    proc.WaitForExit();
-                    LogManager.Log("Service delete: " + serviceName + " executed with Exit Code: " + proc.ExitCode);
-                    return proc.ExitCode;
-                }
-                return proc1.ExitCode;
             }
             catch (Exception ex)
             {
